@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class WireframeData : MonoBehaviour
+{
+    public TextAsset complexMesh;
+    public Mesh? triangleMesh;
+}
