@@ -1,0 +1,5 @@
+using UnityEngine.UIElements;
+
+public class TooltipElement : VisualElement
+{
+}
