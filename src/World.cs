@@ -67,9 +67,9 @@ public unsafe class SlabAllocator<T, H> where T : unmanaged where H : unmanaged
     {
         int position = freeSlots.Count > 0 ? freeSlots.Pop() : slabs.add();
         T* slot = slabs.get(position);
-        uint generation = ((SlabHeader*)slot)->generation;
-        *slot = default;
         var header = (SlabHeader*)slot;
+        uint generation = header->generation;
+        *slot = default;
         header->index = position + 1;
         header->generation = generation;
         header->allocated = true;
