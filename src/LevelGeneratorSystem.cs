@@ -10,9 +10,9 @@ public class LevelGeneratorSystem
         map.zeroMemory();
 
         System.Random random = new System.Random(12345);
-        Direction[] directions = new[] { Direction.Up, Direction.Down, Direction.Left, Direction.Right };
         void run(int x, int y) // depth-first carving
         {
+            Direction[] directions = new[] { Direction.Up, Direction.Down, Direction.Left, Direction.Right };
             map.get(x, y)->visited = true;
             SUtil.shuffle(directions, random);
 

@@ -31,6 +31,18 @@ public class LevelGeneratorSystemTests
         Assert.All(lines.Take(8), line => Assert.Equal(12, line.Length));
         Assert.Equal("", lines[8]);
 
+        Assert.Equal(6 * 4, reachedCells(level));
+        for (int y = 0; y < 4; y++) Assert.False(level.getOpen(0, y, Direction.Left));
+        for (int x = 0; x < 6; x++) Assert.False(level.getOpen(x, 0, Direction.Up));
+
+        Console.SetOut(TextWriter.Null);
+        try { level.generate(8, 4); }
+        finally { Console.SetOut(console); }
+        Assert.Equal(8 * 4, reachedCells(level));
+    }
+
+    static int reachedCells(LevelGeneratorSystem level)
+    {
         var reached = new HashSet<(int, int)> { (0, 0) };
         var toVisit = new Stack<(int x, int y)>(reached);
         while (toVisit.Count > 0)
@@ -40,9 +52,7 @@ public class LevelGeneratorSystemTests
                 if (level.getOpen(x, y, direction) && reached.Add((x + dx, y + dy)))
                     toVisit.Push((x + dx, y + dy));
         }
-        Assert.Equal(6 * 4, reached.Count);
-        for (int y = 0; y < 4; y++) Assert.False(level.getOpen(0, y, Direction.Left));
-        for (int x = 0; x < 6; x++) Assert.False(level.getOpen(x, 0, Direction.Up));
+        return reached.Count;
     }
 
     [Fact]
