@@ -62,7 +62,7 @@ public unsafe class NodeLogicTests
     }
 
     [Fact]
-    public void theFluidMustMatchAndAConverterNeedsItsInput()
+    public void theFluidMustMatchAndANodeNeedsAllItsInputs()
     {
         var (source, _, fluxConsumer) = line(FluidPrototypeId.Flux);
         Assert.False(cp(fluxConsumer, 0)->satisfied);
@@ -82,6 +82,16 @@ public unsafe class NodeLogicTests
         Assert.Equal(1, cp(consumer, 0)->distanceFromProducer);
         Assert.True(world.get(converter)->satisfied);
         Assert.True(cp(aether, 0)->consuming);
+
+        var first = node(point(Output, FluidPrototypeId.Aether));
+        var second = node(point(Output, FluidPrototypeId.Aether));
+        var mixer = node(point(Input, FluidPrototypeId.Aether), point(Input, FluidPrototypeId.Aether));
+        connect(first, 0, mixer, 0);
+        NodeLogic.updateIfNeeded(world);
+        Assert.False(cp(first, 0)->consuming);
+        connect(second, 0, mixer, 1);
+        NodeLogic.updateIfNeeded(world);
+        Assert.True(cp(first, 0)->consuming && cp(second, 0)->consuming);
     }
 
     [Fact]
