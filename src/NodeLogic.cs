@@ -319,7 +319,7 @@ public static class NodeLogic
                                     {
                                         var otherConnection = otherConnections->getConnectionPoint(i);
                                         var otherConnPoint = world.get(otherConnection);
-                                        if (otherConnPoint != cp && otherConnPoint->connectionType == ConnectionPointType.Input && !otherConnPoint->satisfied)
+                                        if (otherConnPoint->connectionType == ConnectionPointType.Input && !otherConnPoint->satisfied)
                                         {
                                             anyOtherInputNotConsuming = true;
                                             break;
