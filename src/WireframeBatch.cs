@@ -153,8 +153,7 @@ public class WireframeBatch: IDisposable
 
         if(triangleMesh != null) { // triangle mesh
             int vertexOffset = verticesList.Count;
-            var vcc = triangleMesh.vertices;
-            foreach (var v in vcc) {
+            foreach (var v in triangleMesh.vertices) {
                 verticesList.Add(new WireframeVertex(v, Color.black));
             }
             foreach (int i in triangleMesh.GetIndices(0)) {
