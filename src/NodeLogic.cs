@@ -112,8 +112,8 @@ public static class NodeLogic
                 for (int j = 0; j < node->connectionPointCount; j++)
                 {
                     initialVisitCount++;
-                    var listIndex = node->getConnectionPoint(j);
-                    var point = world.get(listIndex); ;
+                    var cpHandle = node->getConnectionPoint(j);
+                    var point = world.get(cpHandle);
 
                     point->currentItemType = FluidPrototypeId.None;
                     point->distanceFromProducer = short.MaxValue;
@@ -287,7 +287,7 @@ public static class NodeLogic
                 var cp = world.connectionPoints.slabs.get(curIndex);
                 visitCount++;
 
-                void addToRemove()
+                void markConsuming()
                 {
                     cp->consuming = true;
                     continueRunning = true;
@@ -304,7 +304,7 @@ public static class NodeLogic
                                     var toConnection = world.tryGet(cp->connectedTo);
                                     if (toConnection != null && toConnection->consuming)
                                     {
-                                        addToRemove();
+                                        markConsuming();
                                     }
                                 }
                                 break;
@@ -313,20 +313,20 @@ public static class NodeLogic
                             {
                                 if (cp->satisfied)
                                 {
-                                    var otherConnections = world.tryGet(cp->owner);
-                                    bool anyOtherInputNotConsuming = false;
-                                    for (int i = 0; i < otherConnections->connectionPointCount; i++)
+                                    var ownerNode = world.tryGet(cp->owner);
+                                    bool anyOtherInputNotSatisfied = false;
+                                    for (int i = 0; i < ownerNode->connectionPointCount; i++)
                                     {
-                                        var otherConnection = otherConnections->getConnectionPoint(i);
+                                        var otherConnection = ownerNode->getConnectionPoint(i);
                                         var otherConnPoint = world.get(otherConnection);
                                         if (otherConnPoint->connectionType == ConnectionPointType.Input && !otherConnPoint->satisfied)
                                         {
-                                            anyOtherInputNotConsuming = true;
+                                            anyOtherInputNotSatisfied = true;
                                             break;
                                         }
                                     }
-                                    if (!anyOtherInputNotConsuming)
-                                        addToRemove();
+                                    if (!anyOtherInputNotSatisfied)
+                                        markConsuming();
                                 }
                                 break;
                             }
