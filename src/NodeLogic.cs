@@ -167,8 +167,6 @@ public static class NodeLogic
             }
         }
 
-        int test = visitCount + visitCount2;
-
         recalculateDirectedConnectionList(world);
         world.data.dirty = false;
     }
