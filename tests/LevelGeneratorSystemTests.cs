@@ -35,9 +35,7 @@ public class LevelGeneratorSystemTests
         for (int y = 0; y < 4; y++) Assert.False(level.getOpen(0, y, Direction.Left));
         for (int x = 0; x < 6; x++) Assert.False(level.getOpen(x, 0, Direction.Up));
 
-        Console.SetOut(TextWriter.Null);
-        try { level.generate(8, 4); }
-        finally { Console.SetOut(console); }
+        level.generate(8, 4);
         Assert.Equal(8 * 4, reachedCells(level));
     }
 
